@@ -21,9 +21,8 @@ namespace ServicesInstaller
 
                 if (ServiceInstaller.ServiceIsInstalled(name))
                 {
-                    // The service is stopped only while its state is StartPending; any other state
-                    // goes straight to Uninstall.
-                    if (ServiceInstaller.GetServiceStatus(name) == ServiceState.StartPending)
+                    // A running service is stopped before it is uninstalled.
+                    if (ServiceInstaller.GetServiceStatus(name) == ServiceState.Running)
                         ServiceInstaller.StopService(name);
                     ServiceInstaller.Uninstall(name);
                 }
