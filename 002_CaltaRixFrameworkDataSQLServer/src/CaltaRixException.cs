@@ -8,10 +8,6 @@ namespace CaltaRix.Framework.Data.SQLServer
     public class CaltaRixException : Exception
     {
         #region private Fields
-        /// <summary>
-        /// The base class never receives this text, because the constructor does not pass it to the
-        /// base Exception constructor.
-        /// </summary>
         private string message;
         #endregion
         /// <summary>
@@ -35,9 +31,8 @@ namespace CaltaRix.Framework.Data.SQLServer
         /// </summary>
         /// <param name="message"></param>
         public CaltaRixException(string message)
+            : base(message)
         {
-            // The message lives only in this class's own field; Exception.Message keeps the
-            // framework default.
             Message = message;
         }
     }

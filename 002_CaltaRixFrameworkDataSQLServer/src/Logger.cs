@@ -326,7 +326,7 @@ namespace CaltaRix.Framework.Data.SQLServer
         }
 
         /// <summary>
-        /// The arguments go into this instance's properties only.
+        /// Logs with the settings given as arguments instead of the app settings.
         /// </summary>
         public Logger(Exception exception, bool allowLogging = false, string loggerPath = "", string sourceName = "CaltaRix.Framework.Data.SQLServer", WriterType writeLogIn = WriterType.Text)
         {
@@ -334,12 +334,9 @@ namespace CaltaRix.Framework.Data.SQLServer
             AllowLogging = allowLogging;
             WriteLogIn = writeLogIn;
             LoggerPath = loggerPath;
-            // The nested Logger is a separate instance. It reads every setting from the config
-            // file, ignores the values set above, and always throws. Its exception leaves this
-            // constructor from this line.
-            new Logger(new CaltaRixException(exception.Message));
             if (AllowLogging)
             {
+                WriteLogger(exception);
                 throw new Exception(GenericMessage);
             }
             else
@@ -349,7 +346,7 @@ namespace CaltaRix.Framework.Data.SQLServer
         }
 
         /// <summary>
-        /// The arguments go into this instance's properties only.
+        /// Logs with the settings given as arguments instead of the app settings.
         /// </summary>
         public Logger(CaltaRixException exception, bool allowLogging = false, string loggerPath = "", string sourceName = "CaltaRix.Framework.Data.SQLServer", WriterType writeLogIn = WriterType.Text)
         {
@@ -357,11 +354,9 @@ namespace CaltaRix.Framework.Data.SQLServer
             AllowLogging = allowLogging;
             WriteLogIn = writeLogIn;
             LoggerPath = loggerPath;
-            // The nested Logger reads its settings from the config file alone and always throws.
-            // That exception leaves this constructor from this line.
-            new Logger(exception);
             if (AllowLogging)
             {
+                WriteLogger(exception);
                 throw new CaltaRixException(GenericMessage);
             }
             else
@@ -407,6 +402,8 @@ namespace CaltaRix.Framework.Data.SQLServer
                             eventLog.Source = SourceName;
                             eventLog.EnableRaisingEvents = true;
                             eventLog.WriteEntry(exception.Message, EventLogEntryType.Error);
+                            // Disposed here: Mono's event log crashes the process when its finalizer closes it.
+                            eventLog.Dispose();
                             break;
                     }
                 }

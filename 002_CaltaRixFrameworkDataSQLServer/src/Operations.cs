@@ -204,7 +204,7 @@ namespace CaltaRix.Framework.Data.SQLServer
 
             try
             {
-                if (!typeof(T).IsValueType)
+                if (!typeof(T).IsValueType && typeof(T) != typeof(DataTable) && typeof(T) != typeof(DataSet))
                 {
                     return ExecuteQueryToObject<T>(CommandInitialize(command, commandType, parameters));
                 }
@@ -260,7 +260,7 @@ namespace CaltaRix.Framework.Data.SQLServer
             try
             {
                 outPramas = new List<Parameter>();
-                if (!typeof(T).IsValueType)
+                if (!typeof(T).IsValueType && typeof(T) != typeof(DataTable) && typeof(T) != typeof(DataSet))
                 {
                     return ExecuteQueryToObject<T>(CommandInitialize(command, commandType, parameters), out outPramas);
                 }

@@ -130,7 +130,7 @@ namespace CaltaRix.Framework.Data.SQLServer
             return dataSet;
         }
         /// <summary>
-        /// returns result and provide you a list of Parameter objects in outPramas, this will let you choose to get the OutPut Results In your Query, note the list might have null or DBNull.value check for them this method returns a datatable
+        /// returns result and provide you a list of Parameter objects in outPramas, this will let you choose to get the OutPut Results In your Query, this method returns a datatable
         /// </summary>
         /// <param name="commandType">StoredProcedure, Text, TableDirect</param>
         /// <param name="command">this member will take the string value of storedprocedure, table name or selectquery</param>
@@ -238,6 +238,13 @@ namespace CaltaRix.Framework.Data.SQLServer
 
                     outParams = new System.Collections.Generic.List<Parameter>();
 
+                    if (reader != null)
+                    {
+                        dataTable = new System.Data.DataTable();
+                        dataTable.Load(reader);
+                        // SqlClient sets the output values once the rows are read and the reader is closed.
+                        reader.Close();
+                    }
                     foreach (System.Data.SqlClient.SqlParameter param in command.Parameters)
                     {
                         if (param.Direction == System.Data.ParameterDirection.Output)
@@ -258,12 +265,6 @@ namespace CaltaRix.Framework.Data.SQLServer
                                 outParams.Add(new Parameter(param.ParameterName, param.Value));
                             }
                         }
-                    }
-
-                    if (reader != null)
-                    {
-                        dataTable = new System.Data.DataTable();
-                        dataTable.Load(reader);
                     }
                     return dataTable;
                 }

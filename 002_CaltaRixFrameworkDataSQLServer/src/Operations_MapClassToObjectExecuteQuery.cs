@@ -123,6 +123,12 @@ namespace CaltaRix.Framework.Data.SQLServer
                     }
                     SqlDataReader reader = command.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
 
+                    while (reader.Read())
+                    {
+                        list.Add(ReadSqlDataReader<T>(reader));
+                    }
+                    // SqlClient sets the output values once the rows are read and the reader is closed.
+                    reader.Close();
                     foreach (System.Data.SqlClient.SqlParameter param in command.Parameters)
                     {
                         if (param.Direction == System.Data.ParameterDirection.Output)
@@ -143,10 +149,6 @@ namespace CaltaRix.Framework.Data.SQLServer
                                 outParams.Add(new Parameter(param.ParameterName, param.Value));
                             }
                         }
-                    }
-                    while (reader.Read())
-                    {
-                        list.Add(ReadSqlDataReader<T>(reader));
                     }
                     return list;
                 }
@@ -298,6 +300,14 @@ namespace CaltaRix.Framework.Data.SQLServer
                         command.Connection.Open();
                     }
                     reader = command.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
+                    T result = default(T);
+                    while (reader.Read())
+                    {
+                        result = ReadSqlDataReader<T>(reader);
+                        break;
+                    }
+                    // SqlClient sets the output values once the rows are read and the reader is closed.
+                    reader.Close();
                     foreach (System.Data.SqlClient.SqlParameter param in command.Parameters)
                     {
                         if (param.Direction == System.Data.ParameterDirection.Output)
@@ -319,11 +329,7 @@ namespace CaltaRix.Framework.Data.SQLServer
                             }
                         }
                     }
-                    while (reader.Read())
-                    {
-                        return ReadSqlDataReader<T>(reader);
-                    }
-                    return default(T);
+                    return result;
                 }
                 else
                 {
