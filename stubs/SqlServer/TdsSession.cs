@@ -172,7 +172,7 @@ namespace SqlServer
             var request = new TdsReader(payload, BitConverter.ToInt32(payload, 0));
             int nameLength = request.UShort();
             var procedure = nameLength == 0xFFFF ? (request.UShort() == 10 ? "sp_executesql" : null) : request.Chars(nameLength);
-            request.UShort();
+            request.UShort(); // option flags
             var parameters = new List<TdsParameter>();
             while (!request.End)
                 parameters.Add(request.Parameter());
