@@ -19,7 +19,7 @@ namespace SqlServer
     class TdsWriter
     {
         public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
-        static readonly DateTime BaseDate = new DateTime(1900, 1, 1);
+        public static readonly DateTime BaseDate = new DateTime(1900, 1, 1);
 
         readonly MemoryStream data = new MemoryStream();
         readonly BinaryWriter writer;
@@ -192,7 +192,6 @@ namespace SqlServer
 
     class TdsReader
     {
-        static readonly DateTime BaseDate = new DateTime(1900, 1, 1);
         readonly byte[] data;
         int position;
 
@@ -276,8 +275,8 @@ namespace SqlServer
                     if (bytes.Length == 0)
                         return null;
                     if (bytes.Length == 4)
-                        return BaseDate.AddDays(BitConverter.ToUInt16(bytes, 0)).AddMinutes(BitConverter.ToUInt16(bytes, 2));
-                    return BaseDate.AddDays(BitConverter.ToInt32(bytes, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(bytes, 4) * 10 / 3.0));
+                        return TdsWriter.BaseDate.AddDays(BitConverter.ToUInt16(bytes, 0)).AddMinutes(BitConverter.ToUInt16(bytes, 2));
+                    return TdsWriter.BaseDate.AddDays(BitConverter.ToInt32(bytes, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(bytes, 4) * 10 / 3.0));
                 case 0x24:
                     Byte();
                     type = typeof(Guid);

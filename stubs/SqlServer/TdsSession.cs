@@ -209,7 +209,7 @@ namespace SqlServer
                     {
                         if (reader.FieldCount == 0)
                             continue;
-                        var schema = reader.GetSchemaTable();
+                        DataTable schema = null;
                         var types = new Type[reader.FieldCount];
                         var scales = new byte[reader.FieldCount];
                         reply.Byte(0x81);
@@ -218,7 +218,10 @@ namespace SqlServer
                         {
                             types[i] = reader.GetFieldType(i);
                             if (types[i] == typeof(decimal))
+                            {
+                                schema = schema ?? reader.GetSchemaTable();
                                 scales[i] = Convert.ToByte(schema.Rows[i]["NumericScale"]);
+                            }
                             reply.Bytes(0, 0, 0, 0, 0x01, 0x00);
                             reply.TypeInfo(types[i], scales[i]);
                             reply.BVarChar(reader.GetName(i));
