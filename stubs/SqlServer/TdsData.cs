@@ -12,6 +12,7 @@ namespace SqlServer
     {
         public string Name;
         public bool Output;
+        public bool Default;
         public Type Type;
         public object Value;
     }
@@ -224,11 +225,13 @@ namespace SqlServer
             return Encoding.Unicode.GetString(Take(count * 2));
         }
 
-        // An RPC parameter: name, status (0x01 output), TYPE_INFO and value.
+        // An RPC parameter: name, status (0x01 output, 0x02 default: SqlClient's mark for a null Value), TYPE_INFO and value.
         public TdsParameter Parameter()
         {
             var parameter = new TdsParameter { Name = Chars(Byte()) };
-            parameter.Output = (Byte() & 0x01) != 0;
+            int status = Byte();
+            parameter.Output = (status & 0x01) != 0;
+            parameter.Default = (status & 0x02) != 0;
             parameter.Value = Value(out parameter.Type);
             return parameter;
         }

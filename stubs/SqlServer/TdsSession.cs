@@ -189,6 +189,10 @@ namespace SqlServer
                 command = new MySqlCommand(procedure, connection) { CommandType = CommandType.StoredProcedure };
             else
                 throw new NotSupportedException("Only sp_executesql and stored procedures by name are supported");
+            // As on SQL Server, a parameter sent as default is not supplied: neither these procedures nor statements declare defaults.
+            for (int i = first; i < parameters.Count; i++)
+                if (parameters[i].Default)
+                    throw new InvalidOperationException("Procedure or function '" + procedure + "' expects parameter '" + parameters[i].Name + "', which was not supplied.");
             for (int i = first; i < parameters.Count; i++)
                 command.Parameters.Add(new MySqlParameter(parameters[i].Name, parameters[i].Value ?? DBNull.Value)
                 {
