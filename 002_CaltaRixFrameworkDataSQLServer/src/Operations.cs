@@ -442,7 +442,7 @@ namespace CaltaRix.Framework.Data.SQLServer
                     isSuccessed = ExecuteNoneQuery(CommandInitialize(command, commandType, parameters), out outPramas);
                     if (isSuccessed)
                     {
-                        if (outPramas != null && outPramas.Count > 0)
+                        if (outPramas != null && outPramas.Count > 0 && outPramas[0].Value != DBNull.Value)
                         {
                             newObjectID = int.Parse(outPramas[0].Value.ToString());
                         }
@@ -614,7 +614,9 @@ namespace CaltaRix.Framework.Data.SQLServer
                             {
                                 SqlCommand cmd = CommandInitialize(command, commandType, parameters);
                                 cmd.Connection = new SqlConnection(connection);
-                                ExecuteNoneQuery(cmd, out outPramas);
+                                List<Parameter> connectionOutPramas;
+                                ExecuteNoneQuery(cmd, out connectionOutPramas);
+                                outPramas.AddRange(connectionOutPramas);
                             }
                             return true;
                         }
@@ -675,7 +677,7 @@ namespace CaltaRix.Framework.Data.SQLServer
                             SqlCommand cmd = CommandInitialize(command, commandType, parameters);
                             cmd.Connection = new SqlConnection(connection);
                             ExecuteNoneQuery(cmd, out outPramas);
-                            newObjectID.Add(int.Parse(outPramas[0].Value.ToString()));
+                            newObjectID.Add(outPramas[0].Value == DBNull.Value ? 0 : int.Parse(outPramas[0].Value.ToString()));
                         }
                         return true;
                     }
@@ -809,7 +811,7 @@ namespace CaltaRix.Framework.Data.SQLServer
                             SqlCommand cmd = CommandInitialize(command, CommandType.StoredProcedure, parameters.ToArray());
                             cmd.Connection = new SqlConnection(connection);
                             ExecuteNoneQuery(cmd, out outPramas);
-                            newObjectID.Add(int.Parse(outPramas[0].Value.ToString()));
+                            newObjectID.Add(outPramas[0].Value == DBNull.Value ? 0 : int.Parse(outPramas[0].Value.ToString()));
                         }
                         return true;
                     }
@@ -888,7 +890,7 @@ namespace CaltaRix.Framework.Data.SQLServer
 
         private Parameter GetParameterObject<T>(string name, object value, T objectToDealWith, PropertyInfo property, Parameter.Direction direction)
         {
-            if (property.PropertyType.Namespace != "System")
+            if (property.PropertyType.Namespace != "System" && value != null)
             {
                 var propv = property.GetValue(objectToDealWith);
                 var propvKey = string.Empty;
@@ -919,7 +921,7 @@ namespace CaltaRix.Framework.Data.SQLServer
                 else
                 {
                     var keyvalue = propv.GetType().GetProperty(propvKey).GetValue(propv);
-                    return new Parameter(propv.GetType().Name, keyvalue, direction);
+                    return new Parameter(name, keyvalue, direction);
                 }
             }
             else

@@ -253,7 +253,7 @@ namespace CaltaRix.Framework.Data.SQLServer
                             {
                                 if (param.Value is string)
                                 {
-                                    outParams.Add(new Parameter(param.ParameterName, Encrypt(param.Value.ToString())));
+                                    outParams.Add(new Parameter(param.ParameterName, Decrypt(param.Value.ToString())));
                                 }
                                 else
                                 {

@@ -28,12 +28,12 @@ namespace CaltaRix.Framework.Data.SQLServer
                                 }
                                 else
                                 {
-                                    param.Value = Item.Value;
+                                    param.Value = Item.Value ?? DBNull.Value;
                                 }
                             }
                             else
                             {
-                                param.Value = Item.Value;
+                                param.Value = Item.Value ?? DBNull.Value;
                             }
                             param.ParameterName = Item.Name;
                             param.Direction = Item.ParameterDirection == Parameter.Direction.Output ? System.Data.ParameterDirection.Output : System.Data.ParameterDirection.Input;

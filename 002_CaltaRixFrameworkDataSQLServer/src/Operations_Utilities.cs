@@ -64,7 +64,7 @@ namespace CaltaRix.Framework.Data.SQLServer
                                 case AutoValidation.ValidationType.DatAndTime:
                                     {
                                         DateTime value;
-                                        if (!DateTime.TryParse(val.ToString(), out value))
+                                        if (!DateTime.TryParse(Convert.ToString(val), out value))
                                         {
 
                                             throw new Exception(validationAttr.ErrorMessage);
@@ -86,8 +86,8 @@ namespace CaltaRix.Framework.Data.SQLServer
                                         {
                                             throw new Exception(validationAttr.ErrorMessage);
                                         }
-                                        var Number = decimal.Parse(val.ToString());
-                                        if (Number > validationAttr.NumberIsBiggerThen)
+                                        var Number = decimal.Parse(val.ToString(), System.Globalization.NumberStyles.Float);
+                                        if (Number <= validationAttr.NumberIsBiggerThen)
                                         {
                                             throw new Exception(validationAttr.ErrorMessage);
                                         }
@@ -99,8 +99,8 @@ namespace CaltaRix.Framework.Data.SQLServer
                                         {
                                             throw new Exception(validationAttr.ErrorMessage);
                                         }
-                                        var Number = decimal.Parse(val.ToString());
-                                        if (Number < validationAttr.NumberIsLessThen)
+                                        var Number = decimal.Parse(val.ToString(), System.Globalization.NumberStyles.Float);
+                                        if (Number >= validationAttr.NumberIsLessThen)
                                         {
                                             throw new Exception(validationAttr.ErrorMessage);
                                         }
@@ -108,7 +108,7 @@ namespace CaltaRix.Framework.Data.SQLServer
                                     }
                                 case AutoValidation.ValidationType.Custom:
                                     {
-                                        if (!Regex.IsMatch(val.ToString(), validationAttr.Expression))
+                                        if (!Regex.IsMatch(Convert.ToString(val), validationAttr.Expression))
                                         {
                                             throw new Exception(validationAttr.ErrorMessage);
                                         }

@@ -17,7 +17,9 @@ namespace Backend.Tests
             "DROP PROCEDURE IF EXISTS ItemsAbove",
             "CREATE PROCEDURE ItemsAbove(IN `@Price` DECIMAL(10,2), INOUT `@Total` INT) "
                 + "BEGIN SELECT Id, Name, Price, Category FROM Item WHERE Price > `@Price` ORDER BY Id; "
-                + "SELECT COUNT(*) INTO `@Total` FROM Item WHERE Price > `@Price`; END"
+                + "SELECT COUNT(*) INTO `@Total` FROM Item WHERE Price > `@Price`; END",
+            "DROP PROCEDURE IF EXISTS ItemName",
+            "CREATE PROCEDURE ItemName(IN `@Id` INT, INOUT `@Name` VARCHAR(200)) SELECT Name INTO `@Name` FROM Item WHERE Id = `@Id`"
         };
 
         public static string[] ConnectionStrings
@@ -52,10 +54,11 @@ namespace Backend.Tests
         }
     }
 
-    public class Category
+    // Named apart from Item's Category property: a parameter takes the property's name, not its type's.
+    public class ItemCategory
     {
-        public Category() { }
-        public Category(int id) { Id = id; }
+        public ItemCategory() { }
+        public ItemCategory(int id) { Id = id; }
         [PrimaryKey]
         public int Id { get; set; }
     }
@@ -65,6 +68,6 @@ namespace Backend.Tests
         public int Id { get; set; }
         public string Name { get; set; }
         public decimal Price { get; set; }
-        public Category Category { get; set; }
+        public ItemCategory Category { get; set; }
     }
 }

@@ -131,7 +131,7 @@ namespace Backend.Tests
         [Fact]
         public void StoresAnObjectThroughAStoredProcedureOrAText()
         {
-            var item = new Item { Name = "Sofa", Price = 250m, Category = new Category(4) };
+            var item = new Item { Name = "Sofa", Price = 250m, Category = new ItemCategory(4) };
             int newObjectID;
             Assert.True(operations.ExecuteNoneQuery("AddItem", item, out newObjectID));
             List<Parameter> outputs;
@@ -144,6 +144,16 @@ namespace Backend.Tests
             var stored = operations.ExecuteQueryToList<Item>(SelectItems);
             Assert.Equal(3, stored.Count);
             Assert.All(stored, row => Assert.Equal(new object[] { "Sofa", 250m, 4 }, new object[] { row.Name, row.Price, row.Category.Id }));
+        }
+
+        [Fact]
+        public void StoresNullValuesAsNull()
+        {
+            Assert.True(operations.ExecuteNoneQuery("AddItem", new Item { Name = "Loose", Price = 1m }));
+            Assert.True(operations.ExecuteNoneQuery("INSERT INTO Item(Name, Price) VALUES(@Name, @Price)",
+                Operations.CommandType.Text, new Parameter("@Name", null), new Parameter("@Price", 2m)));
+            Assert.Equal(2, Convert.ToInt32(Database.Scalar("SELECT COUNT(*) FROM Item WHERE Category IS NULL")));
+            Assert.Equal("Loose", Database.Names());
         }
 
         public class Tag
@@ -182,7 +192,7 @@ namespace Backend.Tests
         public void RunsTheSameCommandOnEveryDatabase()
         {
             var synchronized = new Operations();
-            var item = new Item { Name = "Shared", Price = 2m, Category = new Category(1) };
+            var item = new Item { Name = "Shared", Price = 2m, Category = new ItemCategory(1) };
             Assert.True(synchronized.ExecuteSynchronizedNoneQuery("INSERT INTO Item(Name) VALUES(@Name)",
                 Operations.CommandType.Text, new Parameter("@Name", "Plain")));
             List<Parameter> outputs;
@@ -193,7 +203,7 @@ namespace Backend.Tests
             List<int> objectIDs;
             Assert.True(synchronized.ExecuteSynchronizedNoneQuery("AddItem", item, out objectIDs));
 
-            Assert.Equal(2, Convert.ToInt32(outputs[0].Value));
+            Assert.Equal(new[] { 2, 2 }, outputs.ConvertAll(output => Convert.ToInt32(output.Value)));
             Assert.Equal(new[] { 3, 3 }, newObjectIDs);
             Assert.Equal(new[] { 5, 5 }, objectIDs);
             foreach (var connectionString in Database.ConnectionStrings)
@@ -214,6 +224,10 @@ namespace Backend.Tests
                 Operations.CommandType.Text, new Parameter("@Name", "Chair"), new Parameter("@Price", 3m)));
             Assert.Equal(cipher, Database.Names());
             Assert.Equal("Chair", encrypting.ExecuteQuery<Item>(SelectItems).Name);
+            List<Parameter> outputs;
+            Assert.True(encrypting.ExecuteNoneQuery("ItemName", out outputs, Operations.CommandType.StoredProcedure,
+                new Parameter("@Id", 1), new Parameter("@Name", "", Parameter.Direction.Output)));
+            Assert.Equal("Chair", outputs[0].Value);
         }
 
         public class CheckedItem
@@ -223,9 +237,9 @@ namespace Backend.Tests
             [AutoValidation(Type = AutoValidation.ValidationType.Number, ErrorMessage = "Number")]
             public object Quantity { get; set; } = 3;
             [AutoValidation(Type = AutoValidation.ValidationType.NumberIsBiggerThan, ErrorMessage = "NumberIsBiggerThan")]
-            public decimal Price { get; set; } = 0m;
+            public decimal Price { get; set; } = 1m;
             [AutoValidation(Type = AutoValidation.ValidationType.NumberIsLessThan, ErrorMessage = "NumberIsLessThan")]
-            public int Category { get; set; } = 0;
+            public int Category { get; set; } = -1;
             [AutoValidation(Type = AutoValidation.ValidationType.DatAndTime, ErrorMessage = "DatAndTime")]
             public string Added { get; set; } = "2026-12-14";
             [AutoValidation(Type = AutoValidation.ValidationType.Custom, Expression = "^[A-Z][0-9]$", ErrorMessage = "Custom")]
@@ -246,8 +260,8 @@ namespace Backend.Tests
         [Theory]
         [InlineData("Name", " ", "String")]
         [InlineData("Quantity", "three", "Number")]
-        [InlineData("Price", 1, "NumberIsBiggerThan")]
-        [InlineData("Category", -1, "NumberIsLessThan")]
+        [InlineData("Price", 0, "NumberIsBiggerThan")]
+        [InlineData("Category", 0, "NumberIsLessThan")]
         [InlineData("Added", "not a date", "DatAndTime")]
         [InlineData("Code", "a1", "Custom")]
         public void EachValidationTypeFailsBeforeTheDatabase(string property, object value, string errorMessage)
