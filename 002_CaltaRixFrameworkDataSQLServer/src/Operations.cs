@@ -846,7 +846,7 @@ namespace CaltaRix.Framework.Data.SQLServer
             //if AutoValidation true checkfirst if the object is legit before store it in the database
             if (AutoValidat)
             {
-                AutoValdatObject(objectToMap);
+                AutoValidateObject(objectToMap);
             }
             var paramsList = new List<Parameter>();
             List<StoredProcedureParameter> parameters = new List<StoredProcedureParameter>();

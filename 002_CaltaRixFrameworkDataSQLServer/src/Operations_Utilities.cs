@@ -28,7 +28,7 @@ namespace CaltaRix.Framework.Data.SQLServer
             return false;
         }
 
-        private bool AutoValdatObject<T>(T checkIsObject)
+        private bool AutoValidateObject<T>(T objectToValidate)
         {
             foreach (var prop in typeof(T).GetProperties())
             {
@@ -37,7 +37,7 @@ namespace CaltaRix.Framework.Data.SQLServer
                 {
                     foreach (var attribute in atr)
                     {
-                        var val = checkIsObject.GetType().GetProperty(prop.Name).GetValue(checkIsObject);
+                        var val = objectToValidate.GetType().GetProperty(prop.Name).GetValue(objectToValidate);
                         var validationAttr = attribute as AutoValidation;
                         if (validationAttr != null)
                         {
