@@ -892,36 +892,36 @@ namespace CaltaRix.Framework.Data.SQLServer
         {
             if (property.PropertyType.Namespace != "System" && value != null)
             {
-                var propv = property.GetValue(objectToDealWith);
-                var propvKey = string.Empty;
-                foreach (var prop in propv.GetType().GetProperties())
+                var relatedObject = property.GetValue(objectToDealWith);
+                var keyPropertyName = string.Empty;
+                foreach (var prop in relatedObject.GetType().GetProperties())
                 {
                     var atr = prop.GetCustomAttributes(true);
                     if (atr != null && atr.Length > 0)
                     {
                         foreach (var attribute in atr)
                         {
-                            var priAttr = attribute as PrimaryKey;
-                            if (priAttr != null)
+                            var primaryKey = attribute as PrimaryKey;
+                            if (primaryKey != null)
                             {
-                                propvKey = prop.Name;
+                                keyPropertyName = prop.Name;
                                 break;
                             }
                         }
                     }
-                    if (!string.IsNullOrEmpty(propvKey))
+                    if (!string.IsNullOrEmpty(keyPropertyName))
                     {
                         break;
                     }
                 }
-                if (string.IsNullOrWhiteSpace(propvKey))
+                if (string.IsNullOrWhiteSpace(keyPropertyName))
                 {
-                    throw new Exception("Object " + propv.GetType().FullName + " has no system type as PrimaryKey");
+                    throw new Exception("Object " + relatedObject.GetType().FullName + " has no system type as PrimaryKey");
                 }
                 else
                 {
-                    var keyvalue = propv.GetType().GetProperty(propvKey).GetValue(propv);
-                    return new Parameter(name, keyvalue, direction);
+                    var keyValue = relatedObject.GetType().GetProperty(keyPropertyName).GetValue(relatedObject);
+                    return new Parameter(name, keyValue, direction);
                 }
             }
             else
@@ -1052,10 +1052,10 @@ namespace CaltaRix.Framework.Data.SQLServer
                 byte[] clearBytes;
                 UTF8Encoding encoding = new UTF8Encoding();
                 MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-                var md5hasher = md5.ComputeHash(encoding.GetBytes(key));
+                var keyHash = md5.ComputeHash(encoding.GetBytes(key));
 
                 TripleDESCryptoServiceProvider tripleDESCryptoServiceProvider = new TripleDESCryptoServiceProvider();
-                tripleDESCryptoServiceProvider.Key = md5hasher;
+                tripleDESCryptoServiceProvider.Key = keyHash;
                 tripleDESCryptoServiceProvider.Mode = CipherMode.ECB;
                 tripleDESCryptoServiceProvider.Padding = PaddingMode.PKCS7;
 
@@ -1090,10 +1090,10 @@ namespace CaltaRix.Framework.Data.SQLServer
                 byte[] encryptedBytes;
                 UTF8Encoding encoding = new UTF8Encoding();
                 MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-                var md5hasher = md5.ComputeHash(encoding.GetBytes(key));
+                var keyHash = md5.ComputeHash(encoding.GetBytes(key));
 
                 TripleDESCryptoServiceProvider tripleDESCryptoServiceProvider = new TripleDESCryptoServiceProvider();
-                tripleDESCryptoServiceProvider.Key = md5hasher;
+                tripleDESCryptoServiceProvider.Key = keyHash;
                 tripleDESCryptoServiceProvider.Mode = CipherMode.ECB;
                 tripleDESCryptoServiceProvider.Padding = PaddingMode.PKCS7;
 
