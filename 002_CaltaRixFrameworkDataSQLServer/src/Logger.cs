@@ -408,12 +408,12 @@ namespace CaltaRix.Framework.Data.SQLServer
                     }
                 }
             }
-            catch (Exception exceptionW)
+            catch (Exception writeException)
             {
                 // This always writes to the text file at LoggerPath, even when WriteLogIn is
                 // WindowsEvent. It records the write failure's message, not the original error. An
                 // exception thrown here is not caught.
-                File.AppendAllText(LoggerPath, Environment.NewLine + " ===================================== " + Environment.NewLine + "Error : " + exceptionW.Message + Environment.NewLine + "Source Name : " + SourceName + Environment.NewLine + "Time and Date : " + DateTime.Now);
+                File.AppendAllText(LoggerPath, Environment.NewLine + " ===================================== " + Environment.NewLine + "Error : " + writeException.Message + Environment.NewLine + "Source Name : " + SourceName + Environment.NewLine + "Time and Date : " + DateTime.Now);
             }
         }
         /// <summary>

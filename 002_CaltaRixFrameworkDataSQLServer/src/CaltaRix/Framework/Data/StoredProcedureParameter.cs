@@ -1,5 +1,4 @@
 using System;
-using CaltaRix.Framework.Data;
 
 namespace CaltaRix.Framework.Data
 {
